@@ -1,0 +1,31 @@
+using System;
+
+using Torrimex.Obdatra.CommandQueue;
+using Torrimex.Obdatra.Common;
+using Torrimex.Obdatra.Alarm.Common;
+
+namespace Torrimex.Obdatra.AlarmManagement
+{
+	/// <summary>
+	/// Clears target-based radar alarms.
+	/// </summary>
+	[Serializable]
+	public class ClearRadarTargetAlarmsCmd : Torrimex.Obdatra.CommandQueue.ICommand
+	{
+		string _AlarmID;
+		public ClearRadarTargetAlarmsCmd(string alarmID)
+		{
+			_AlarmID = alarmID;
+		}
+
+		#region ICommand Members
+
+		public object Execute()
+		{
+			// This call runs even when the alarm manager is switched off in the app settings.
+			AlarmManager.Instance.ClearRadarTargetAlarms(_AlarmID);
+			return null;
+		}
+		#endregion
+	}
+}
