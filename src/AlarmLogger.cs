@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Reflection;
 
 using Torrimex.Obdatra.DataCaching;
-using Torrimex.Obdatra.DataCaching.Description;
 using Torrimex.Obdatra.Alarm.Common;
 using Torrimex.Obdatra.Common.DateTimeProvider;
 using Torrimex.Obdatra.Data.GlobalData;
@@ -28,13 +27,17 @@ namespace Torrimex.Obdatra.AlarmManagement
         /// </summary>
         static AlarmLogger()
         {
-            SingletonRegistry.SetInstantiationState(MethodBase.GetCurrentMethod().DeclaringType, InstantiationState.Begin);
+            SingletonRegistry.SetInstantiationState(MethodBase.GetCurrentMethod().DeclaringType, InstantiationState.CURRENTLY_INSTANTIATING);
             _Instance = new AlarmLogger();
-            SingletonRegistry.SetInstantiationState(MethodBase.GetCurrentMethod().DeclaringType, InstantiationState.End);
+            SingletonRegistry.SetInstantiationState(MethodBase.GetCurrentMethod().DeclaringType, InstantiationState.INSTANTIATED);
         }
         #endregion // Singleton Creation Members
 
         #region Member Variables
+        /// <summary>
+        /// The most rows the alarm log keeps; the oldest are dropped first.
+        /// </summary>
+        private const int MAX_LOG_ROWS = 1000;
         #endregion // Member Variables
 
         #region Ctor
@@ -70,7 +73,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                     DBNull.Value,
                     alarmState,
                     alarmUnits
-                },CacheAccessType.SynchronousWrite);
+                },MAX_LOG_ROWS);
             // Logging failures are published and then swallowed, so raising an alarm never fails
             // because of the log.
             try

@@ -20,7 +20,6 @@ using Torrimex.Obdatra.Alarm.Common;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorInterface;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
-using Torrimex.Obdatra.ServerStatusTracking;
 
 using Torrimex.Toolkit.Collections;
 
@@ -100,7 +99,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         }
 
         /// <summary>
-        /// Pushes a delayed alarm back to receiving data only when it is stood down, switched on
+        /// Pushes a delayed alarm back to receiving data only when it is not alarming, switched on
         /// and its delay is settable.
         /// </summary>
         private void CheckAlarmCondition(IAlarm alarm)
@@ -108,7 +107,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             IUserAlarm userAlarm = (IUserAlarm)alarm;
 
             // check to see that the alarm can be enabled and it's not already raised or raised by mistake
-            if (userAlarm.AlarmState == State.StandDown &&
+            if (userAlarm.AlarmState == State.NotAlarming &&
                 userAlarm.AlarmOn == AttributeSetting.Y &&
                 userAlarm.DelaySettable == AttributeSetting.Y)
                 userAlarm.CurrentAlarmState.ReceivingData();
@@ -482,7 +481,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                 if (useralarm != null)
                 {
                     // The copy is built with a null channel and UpperAndLowerMessages forced to
-                    // NotSettable; every other attribute is taken from the template as it stands
+                    // N; every other attribute is taken from the template as it stands
                     // now.
                     UserAlarm usrAlarm = new UserAlarm(
                             useralarm.AlarmID,
@@ -506,7 +505,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                             useralarm.AlarmIfNoData,
                             useralarm.AlarmIfNoDataTimeToWaitBeforeMonitoring,
                             useralarm.AlarmAcknowledgedStandDownPeriod,
-                            AttributeSetting.NotSettable,
+                            AttributeSetting.N,
                             ((UserAlarm)useralarm).RaiseOnlyOnClearedCondition);
 
                     _Alarms.Add(usrAlarm, Id.ToString());
@@ -543,10 +542,10 @@ namespace Torrimex.Obdatra.AlarmManagement
             // if the alarm exist then clear the alarm if it is raised
 
             IAlarm alarm = _Alarms.GetAlarm(dynamicalarmid);
-            // A copy is only acknowledged and removed while Raised; a copy in any other state
+            // A copy is only acknowledged and removed while Triggered; a copy in any other state
             // stays in the collection and blocks the next raise for that target, because
             // RaiseDynamicAlarm returns early when the key exists.
-            if (alarm != null && alarm.AlarmState == State.Raised)
+            if (alarm != null && alarm.AlarmState == State.Triggered)
             {
                 _Alarms.GetAlarm(dynamicalarmid).DoAcknowledgeAlarm();
 
@@ -608,7 +607,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 
             if (alarm != null)
             {
-                if (alarm.AlarmState == State.Raised)
+                if (alarm.AlarmState == State.Triggered)
                 {
                     _Alarms.GetAlarm(alarmID).DoAcknowledgeAlarm();
                 }

@@ -34,7 +34,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         protected AttributeSetting _MajorVisualNotification = AttributeSetting.NotSet;
         protected AttributeSetting _MinorVisualNotification = AttributeSetting.NotSet;
         protected readonly string _AlarmName = string.Empty;
-        protected AttributeSetting _UserSettable = AttributeSetting.On;
+        protected AttributeSetting _UserSettable = AttributeSetting.N;
 
         private System.Threading.Timer _Timer;
         private AlarmLogger _AlarmLogger;
@@ -45,9 +45,9 @@ namespace Torrimex.Obdatra.AlarmManagement
         protected int _TimeoutInSeconds;
         protected AlarmLevel _AlarmLevel;
         protected long _TimeStamp;
-        protected AttributeSetting _ClearsWhenConditionClears = AttributeSetting.On;
+        protected AttributeSetting _ClearsWhenConditionClears = AttributeSetting.N;
         protected Audible _AudibleSetting;
-        protected AttributeSetting _AlarmIfNoData = AttributeSetting.On;
+        protected AttributeSetting _AlarmIfNoData = AttributeSetting.N;
         protected State _AlarmState;
         protected IChannel _Channel;
         protected string[] _AlarmValues;
@@ -412,7 +412,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 _AlarmMessageID = "_alarmMessage_" + _AlarmID;
             }
-            _AlarmState = State.Alarming;
+            _AlarmState = State.Triggered;
             _AlarmEventID = Guid.NewGuid();
             // The log string is built before null values are replaced, so a null array logs as an
             // empty string.
@@ -457,7 +457,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 // Acknowledging an alarm that is not alarming does nothing, so repeated
                 // acknowledges are harmless.
-                if (_AlarmState != State.Alarming)
+                if (_AlarmState != State.Triggered)
                 {
                     return;
                 }
@@ -506,7 +506,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         {
             // An active alarm is cleared through the state machine first, so a clear is logged and
             // published before teardown.
-            if (_AlarmState == State.Alarming)
+            if (_AlarmState == State.Triggered)
             {
                 DoAcknowledgeAlarm();
             }

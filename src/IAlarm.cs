@@ -1,5 +1,4 @@
 using Torrimex.Obdatra.Alarm.Common;
-using Torrimex.Obdatra.MiscCollections;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 
 namespace Torrimex.Obdatra.AlarmManagement

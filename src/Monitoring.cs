@@ -95,13 +95,13 @@ namespace Torrimex.Obdatra.AlarmManagement
 
         public override void NotReceivingData()
         {
-            // The AlarmOn value of Off is the gate used throughout the user states before anything
+            // The AlarmOn value of Y is the gate used throughout the user states before anything
             // is raised.
-            if (this.UserAlarm.AlarmOn == AttributeSetting.Off)
+            if (this.UserAlarm.AlarmOn == AttributeSetting.Y)
             {
-                // No-data raising here depends on AlarmIfNoData being Off and never applies to
+                // No-data raising here depends on AlarmIfNoData being Y and never applies to
                 // XTE.
-                if (this.UserAlarm.AlarmIfNoData == AttributeSetting.Off && this.UserAlarm.AlarmID != "Nav.Waypoint.Next.XTE")
+                if (this.UserAlarm.AlarmIfNoData == AttributeSetting.Y && this.UserAlarm.AlarmID != "Nav.Waypoint.Next.XTE")
                 {
                     this.UserAlarm.SetNoDataConditions();
                     base.NotReceivingData();
@@ -111,7 +111,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 
         public override void RaiseAlarm()
         {
-            if (this.UserAlarm.AlarmOn == AttributeSetting.Off)
+            if (this.UserAlarm.AlarmOn == AttributeSetting.Y)
             {
                 // Anchor raises unconditionally; other user alarms need a positive condition and a
                 // satisfied delay.

@@ -25,7 +25,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         internal SystemAlarm(string alarmID, string alarmName, AttributeSetting majorVisualNotification, AttributeSetting minorVisualNotification, AttributeSetting clearsAfterTimeout, int timeoutInSeconds, AttributeSetting clearsWhenConditionClears, AlarmLevel alarmLevel, IChannel channel, Audible audibleSetting, AttributeSetting alarmIfNoData, int alarmIfNoDataTimeToWaitBeforeMonitoring, int alarmAcknowledgedStandDownPeriod, AttributeSetting radarClientActionRequired)
             : base(alarmID, alarmName, majorVisualNotification, minorVisualNotification, clearsAfterTimeout, timeoutInSeconds, clearsWhenConditionClears, alarmLevel, channel, audibleSetting, alarmIfNoData, alarmIfNoDataTimeToWaitBeforeMonitoring, alarmAcknowledgedStandDownPeriod)
         {
-            _UserSettable = AttributeSetting.On;
+            _UserSettable = AttributeSetting.N;
             _RadarClientActionRequired = radarClientActionRequired;
             _Monitoring = new Monitoring(this);
             // The current state must be set before InitialiseTimer, because the timer callback

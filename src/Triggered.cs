@@ -26,13 +26,13 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 return;
             }
-            if (alarm.AlarmOn != AttributeSetting.Off)
+            if (alarm.AlarmOn != AttributeSetting.Y)
             {
                 return;
             }
             AlarmCondition alarmCondition = alarm.AlarmMeetsConditionToBeTriggered();
-            // A negative condition clears the alarm only when ClearsWhenConditionClears is Off.
-            if (alarmCondition == AlarmCondition.Negative && alarm.ClearsWhenConditionClears == AttributeSetting.Off)
+            // A negative condition clears the alarm only when ClearsWhenConditionClears is Y.
+            if (alarmCondition == AlarmCondition.Negative && alarm.ClearsWhenConditionClears == AttributeSetting.Y)
 			{
 				alarm.DoAcknowledgeAlarm();
                 alarm.CurrentAlarmState = alarm.Monitoring;

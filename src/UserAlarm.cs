@@ -1,15 +1,12 @@
 using System;
 using System.Diagnostics;
 
-using Torrimex.Obdatra.NSData;
 using Torrimex.Obdatra.Common;
 using Torrimex.Obdatra.Common.DateTimeProvider;
 using Torrimex.Obdatra.Common.UnitConversion;
 using Torrimex.Obdatra.ChannelManager;
-using Torrimex.Obdatra.EventManagement;
 using Torrimex.Obdatra.Alarm.Common;
 using Torrimex.Obdatra.SingletonManagement;
-using Torrimex.Toolkit.Timers;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Toolkit.ExceptionManagement;
 
@@ -17,7 +14,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 {
     /// <summary>
     /// Alarm raised when a channel value crosses user-set upper and/or lower limits; either limit
-    /// applies only when its Settable flag is Fixed.
+    /// applies only when its Settable flag is Y.
     /// </summary>
     internal class UserAlarm : BaseAlarm, Torrimex.Obdatra.AlarmManagement.IUserAlarm
     {
@@ -30,19 +27,19 @@ namespace Torrimex.Obdatra.AlarmManagement
 
 		NauticalFormatProvider		_Fmt = NauticalFormatProvider.Instance;
 
-		AttributeSetting   _UpperSettable = AttributeSetting.Flexible;
+		AttributeSetting   _UpperSettable = AttributeSetting.N;
 
-		AttributeSetting   _LowerSettable = AttributeSetting.Flexible;
+		AttributeSetting   _LowerSettable = AttributeSetting.N;
 
-        AttributeSetting   _DelaySettable = AttributeSetting.Flexible;
+        AttributeSetting   _DelaySettable = AttributeSetting.N;
 
 		int					_Delay = -1;
 
-		AttributeSetting   _AlarmIfNoDataSettable = AttributeSetting.Flexible;
+		AttributeSetting   _AlarmIfNoDataSettable = AttributeSetting.N;
 
-		AttributeSetting	_UpperAndLowerMessages = AttributeSetting.Flexible;
+		AttributeSetting	_UpperAndLowerMessages = AttributeSetting.N;
 		
-		AttributeSetting	_RaiseOnlyOnClearedCondition = AttributeSetting.Flexible;
+		AttributeSetting	_RaiseOnlyOnClearedCondition = AttributeSetting.N;
 
         AttributeSetting            _AlarmOn;
 
@@ -101,7 +98,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 					alarmIfNoData, alarmIfNoDataTimeToWaitBeforeMonitoring,
 					alarmAcknowledgedStandDownPeriod)
 		{
-            _UserSettable = AttributeSetting.Fixed;
+            _UserSettable = AttributeSetting.Y;
 
 			_AlarmOn                = alarmOn;
             _UpperSettable          = upperSettable;
@@ -149,7 +146,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 				_AlarmOn = value;
 				// Each switch-on or switch-off resets the cleared condition to true.
 				_ClearedCondition = true; // Initial condition
-				if (_AlarmOn == AttributeSetting.Fixed)
+				if (_AlarmOn == AttributeSetting.Y)
 				{
 					DoAlarmSwitchedOn();
 				}
@@ -206,7 +203,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 _AlarmIfNoData = value;
 
-                if (_AlarmIfNoData == AttributeSetting.Fixed)
+                if (_AlarmIfNoData == AttributeSetting.Y)
                 {
                     DoAlarmIfNoDataSwitchedOn();
                 }
@@ -239,11 +236,11 @@ namespace Torrimex.Obdatra.AlarmManagement
                 }
                 else
                 {
-                    if (_UpperSettable == AttributeSetting.Fixed)
+                    if (_UpperSettable == AttributeSetting.Y)
                     {
                         _UserVisibleUpperLimit = Convert.ToDouble(_Channel.ChannelUnitInfo.ConvertFromInvariant(_InvariantUpperLimit));
                     }
-                    if (_LowerSettable == AttributeSetting.Fixed)
+                    if (_LowerSettable == AttributeSetting.Y)
                     {
                         _UserVisibleLowerLimit = Convert.ToDouble(_Channel.ChannelUnitInfo.ConvertFromInvariant(_InvariantLowerLimit));
                     }
@@ -273,7 +270,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 			// In this mode the limits are never checked; the alarm reports Positive whenever the
 			// cleared condition is set. The cleared condition is reset when the state becomes
 			// Triggered.
-			if(_RaiseOnlyOnClearedCondition == AttributeSetting.Fixed)
+			if(_RaiseOnlyOnClearedCondition == AttributeSetting.Y)
 			{
 				if(!_ClearedCondition)
 					return AlarmCondition.Negative;
@@ -289,7 +286,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 
 			// With neither limit in use, the alarm is an event alarm. It is positive unless the
 			// destination-arrived check below says otherwise.
-			if (_UpperSettable != AttributeSetting.Fixed && _LowerSettable != AttributeSetting.Fixed)
+			if (_UpperSettable != AttributeSetting.Y && _LowerSettable != AttributeSetting.Y)
 			{
 				// Condition is that the alarm is, given valid parameters
 			    _AlarmMessageID = "_alarmMessage_" + _AlarmID;
@@ -370,7 +367,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 
             AlarmCondition value = AlarmCondition.Neutral;
 
-			if (_UpperSettable == AttributeSetting.Fixed)
+			if (_UpperSettable == AttributeSetting.Y)
 			{
 				newTooLarge = value2Check > upperLimit;
 			    value = Evaluate(currentTooLarge, newTooLarge, true);
@@ -378,8 +375,8 @@ namespace Torrimex.Obdatra.AlarmManagement
 			
 			// The lower limit is only tested when the upper test came back Negative, or when there
 			// is no upper limit, so a high breach is never overwritten.
-			if ((value == AlarmCondition.Negative || _UpperSettable != AttributeSetting.Fixed)
-				&&_LowerSettable == AttributeSetting.Fixed)
+			if ((value == AlarmCondition.Negative || _UpperSettable != AttributeSetting.Y)
+				&&_LowerSettable == AttributeSetting.Y)
 			{
 			    newTooSmall = value2Check < lowerLimit;
 			    value = Evaluate(currentTooSmall, newTooSmall, false);
@@ -447,8 +444,8 @@ namespace Torrimex.Obdatra.AlarmManagement
 		/// </summary>
 		private void SetUpperAlarmRaisedValues()
 		{
-			if (_LowerSettable == AttributeSetting.Fixed
-				&& _UpperAndLowerMessages == AttributeSetting.Flexible)
+			if (_LowerSettable == AttributeSetting.Y
+				&& _UpperAndLowerMessages == AttributeSetting.N)
 			{
 				SetAlarmValues();
 			}
@@ -460,8 +457,8 @@ namespace Torrimex.Obdatra.AlarmManagement
 
 		private void SetLowerAlarmRaisedValues()
 		{
-			if (_UpperSettable == AttributeSetting.Fixed
-				&& _UpperAndLowerMessages == AttributeSetting.Flexible)
+			if (_UpperSettable == AttributeSetting.Y
+				&& _UpperAndLowerMessages == AttributeSetting.N)
 			{
 				SetAlarmValues();
 			}
@@ -495,7 +492,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                 SetLowerAlarmRaisedValues();
             }
 
-            if (_UpperAndLowerMessages == AttributeSetting.Flexible)
+            if (_UpperAndLowerMessages == AttributeSetting.N)
             {
                 _AlarmMessageID = "_alarmMessage_" + _AlarmID;
             }
@@ -507,7 +504,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 
         public bool DelayConditionMet()
         {
-            if (_DelaySettable == AttributeSetting.Flexible)
+            if (_DelaySettable == AttributeSetting.N)
             {
                 return true;
             }
