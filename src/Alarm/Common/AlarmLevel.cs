@@ -1,0 +1,9 @@
+namespace Torrimex.Obdatra.Alarm.Common
+{
+    public enum AlarmLevel
+    {
+        Low,
+        Medium,
+        High
+    }
+}

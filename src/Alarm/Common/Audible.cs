@@ -1,0 +1,8 @@
+namespace Torrimex.Obdatra.Alarm.Common
+{
+    public enum Audible
+    {
+        Off,
+        On
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrimex.Obdatra.Common
+{
+    public enum FixQualitySource
+    {
+        GPS,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrimex.Obdatra.SingletonManagement
+{
+    public enum InstantiationState
+    {
+        CURRENTLY_INSTANTIATING,
+        INSTANTIATED,
+        SPENT
+    }
+}
