@@ -37,7 +37,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 				alarm.DoAcknowledgeAlarm();
                 alarm.CurrentAlarmState = alarm.Monitoring;
 			}
-			else if (alarmCondition > AlarmCondition.Negative)
+			else if (alarmCondition > AlarmCondition.Positive)
 			{
 				alarm.DoAcknowledgeAlarm();
                 alarm.CurrentAlarmState = alarm.Monitoring;

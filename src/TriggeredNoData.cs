@@ -2,8 +2,8 @@ using Torrimex.Obdatra.Alarm.Common;
 namespace Torrimex.Obdatra.AlarmManagement
 {
     /// <summary>
-    /// Raised because data stopped; it clears back to Monitoring when data returns, on an
-    /// acknowledge, or when either switch is turned off.
+    /// Raised because data stopped; it clears back to Monitoring when data returns or when either
+    /// switch is turned off, and to AcknowledgedNoData on an acknowledge.
     /// </summary>
     class TriggeredNoData : IInternalAlarmState
     {
@@ -18,7 +18,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             // The alarm is cleared before the state changes, so the published clear carries the
             // no-data message.
             _Alarm.Acknowledge();
-            _Alarm.CurrentAlarmState = _Alarm.Monitoring;
+            _Alarm.CurrentAlarmState = _Alarm.AcknowledgedNoData;
         }
 
         public void ReceivingData()
