@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 
 using Torrimex.Obdatra.Alarm.Common;
-using Torrimex.Obdatra.AlarmManagement;
 using Torrimex.Obdatra.ChannelManager;
 using Torrimex.Obdatra.Common;
 using Torrimex.Obdatra.Data.GlobalData;
@@ -19,12 +20,17 @@ using Xunit;
 namespace Torrimex.Obdatra.AlarmManagement.Tests
 {
     /// <summary>
-    /// The alarm manager is a process-wide singleton that cannot start again after Shutdown: the
-    /// tests share one, started on the shipped data, and record every published alarm event.
+    /// The alarm manager is a process-wide singleton that cannot start again after Shutdown: it is
+    /// started once, on the shipped data, and every published alarm event is recorded. Before the
+    /// start, the log gets a row left 'Triggered' by an earlier run and the configuration a row
+    /// that does not parse.
     /// </summary>
     [CollectionDefinition("AlarmService")]
-    public class AlarmServiceFixture : ICollectionFixture<AlarmServiceFixture>, IDisposable
+    public class AlarmServiceFixture : ICollectionFixture<AlarmServiceFixture>
     {
+        public const string EARLIER_RUN_EVENT_ID = "earlier-run";
+        public const string UNPARSABLE_ALARM_ID = "Unparsable.Level";
+
         public class AlarmEvent
         {
             public string AlarmID;
@@ -34,16 +40,37 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
             public string Units;
         }
 
-        private readonly List<AlarmEvent> _Events = new List<AlarmEvent>();
+        private static readonly List<AlarmEvent> _Events = new List<AlarmEvent>();
+        private static bool _Started;
 
         public AlarmServiceFixture()
         {
-            File.Delete(Path.Combine(AppSettingsHelper.DataFolder, "AlarmLog.xml"));
+            lock (_Events)
+            {
+                if (_Started)
+                {
+                    return;
+                }
+                _Started = true;
+            }
+            AlarmLog log = new AlarmLog();
+            log.AlarmEventLog.Rows.Add(EARLIER_RUN_EVENT_ID, "Anchor", "_alarmMessage_Anchor", "High", "Anchor.Distance", "", "", DateTime.Now.AddDays(-1), DBNull.Value, "Triggered", "");
+            log.WriteXml(Path.Combine(AppSettingsHelper.DataFolder, "AlarmLog.xml"));
+
+            string configFile = Path.Combine(AppSettingsHelper.DataFolder, "AlarmConfiguration.xml");
+            XDocument config = XDocument.Load(configFile);
+            XElement unparsable = new XElement(config.Root.Elements().First());
+            unparsable.SetAttributeValue("AlarmID", UNPARSABLE_ALARM_ID);
+            unparsable.SetAttributeValue("AlarmLevel", "Severe");
+            config.Root.Elements().Where(e => (string)e.Attribute("AlarmID") == UNPARSABLE_ALARM_ID).Remove();
+            config.Root.Add(unparsable);
+            config.Save(configFile);
+
             EventMediatorFacade.Subscribe(this);
             AlarmManager.Instance.Start();
             // GPS has the longest wait before its channel is hooked; its no-data alarm marks that
             // every channel is watched.
-            WaitFor("GPS", State.Triggered, since: 0);
+            WaitFor("GPS", State.Triggered, 0);
         }
 
         [EventHandler(typeof(AlarmEventArgs), false)]
@@ -76,16 +103,24 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
         /// </summary>
         public AlarmEvent WaitFor(string alarmID, State state, int since)
         {
-            for (int waited = 0; waited < 10000; waited += 50)
+            AlarmEvent found = null;
+            Until(() => (found = EventsSince(since, alarmID).FirstOrDefault(e => e.State == state)) != null);
+            return found;
+        }
+
+        /// <summary>
+        /// Polls the condition for at most ten seconds.
+        /// </summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (int waited = 0; !condition(); waited += 50)
             {
-                AlarmEvent found = EventsSince(since, alarmID).FirstOrDefault(e => e.State == state);
-                if (found != null)
+                if (waited > 10000)
                 {
-                    return found;
+                    throw new TimeoutException();
                 }
                 Thread.Sleep(50);
             }
-            throw new TimeoutException(string.Format("no {0} event for {1}", state, alarmID));
         }
 
         public static Channel GetChannel(string id)
@@ -93,15 +128,24 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
             return (Channel)ChannelManager.ChannelManager.Instance.GetUserChannelByID(id);
         }
 
+        internal static IUserAlarm GetUserAlarm(string id)
+        {
+            return (IUserAlarm)AlarmManager.GetAlarms().GetAlarm(id);
+        }
+
+        /// <summary>
+        /// A settings screen's change of one alarm's configuration.
+        /// </summary>
+        public static void UpdateAlarmConfiguration(string alarmID, string column, object value)
+        {
+            ListDictionary updates = new ListDictionary();
+            updates.Add(column, value);
+            DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { alarmID }, updates));
+        }
+
         public static DataRow[] LogRows(string filter)
         {
             return DataCache.Instance.GetDataSet(typeof(AlarmLog)).Tables[0].Select(filter);
-        }
-
-        public void Dispose()
-        {
-            AlarmManager.Instance.Shutdown();
-            EventMediatorFacade.Unsubscribe(this);
         }
     }
 }

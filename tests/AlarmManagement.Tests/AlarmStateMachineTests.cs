@@ -1,6 +1,7 @@
 using System.Linq;
 
 using Torrimex.Obdatra.Alarm.Common;
+using Torrimex.Obdatra.ChannelManager;
 using Xunit;
 
 namespace Torrimex.Obdatra.AlarmManagement.Tests
@@ -56,6 +57,45 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
             new RaiseAlarmCmd("GPS", new string[0]).Execute();
             _Service.WaitFor("GPS", State.Triggered, mark);
             new ClearAlarmCmd("GPS").Execute();
+        }
+
+        [Fact]
+        public void ALostChannelRaisesTheNoDataAlarmAndReturningDataClearsIt()
+        {
+            Channel depth = AlarmServiceFixture.GetChannel("Vessel.Depth");
+            depth.SetValue(5.0);
+            int mark = _Service.Mark;
+
+            depth.SetUnavailable();
+            AlarmServiceFixture.AlarmEvent raised = _Service.WaitFor("Vessel.Depth", State.Triggered, mark);
+            Assert.Equal("_alarmMessage_Alarm_NoData", raised.MessageID);
+            Assert.Equal("Depth Alarm", raised.Values);
+
+            depth.SetValue(5.0);
+            _Service.WaitFor("Vessel.Depth", State.NotAlarming, mark);
+        }
+
+        [Fact]
+        public void NoNoDataAlarmForTheCrossTrackErrorOrWhileAlarmIfNoDataIsOff()
+        {
+            AlarmServiceFixture.GetChannel("Nav.Heading").SetValue(0.0);
+            // Readings end a stand-down that an earlier clear of the cross-track error started.
+            IUserAlarm xte = AlarmServiceFixture.GetUserAlarm("Nav.Waypoint.Next.XTE");
+            AlarmServiceFixture.Until(() =>
+            {
+                AlarmServiceFixture.GetChannel("Nav.Waypoint.Next.XTE").SetValue(0.0);
+                return xte.CurrentAlarmState == xte.Monitoring;
+            });
+            AlarmServiceFixture.UpdateAlarmConfiguration("Nav.Waypoint.Next.XTE", "AlarmIfNoData", "Y");
+            Assert.Equal(AttributeSetting.Y, xte.AlarmIfNoData);
+            int mark = _Service.Mark;
+
+            AlarmServiceFixture.GetChannel("Nav.Heading").SetUnavailable();
+            AlarmServiceFixture.GetChannel("Nav.Waypoint.Next.XTE").SetUnavailable();
+            Assert.Empty(_Service.EventsSince(mark, "Nav.Heading"));
+            Assert.Empty(_Service.EventsSince(mark, "Nav.Waypoint.Next.XTE"));
+
+            AlarmServiceFixture.UpdateAlarmConfiguration("Nav.Waypoint.Next.XTE", "AlarmIfNoData", "N");
         }
     }
 }

@@ -1,0 +1,66 @@
+using Torrimex.Obdatra.Alarm.Common;
+using Torrimex.Obdatra.EventMediator;
+using Torrimex.Obdatra.EventMediatorPublishableEvents;
+using Xunit;
+
+namespace Torrimex.Obdatra.AlarmManagement.Tests
+{
+    [Collection("AlarmService")]
+    public class DynamicAlarmTests
+    {
+        private readonly AlarmServiceFixture _Service;
+
+        public DynamicAlarmTests(AlarmServiceFixture service)
+        {
+            _Service = service;
+        }
+
+        [Fact]
+        public void ADynamicAlarmIsRaisedOncePerTargetUntilItIsCleared()
+        {
+            int mark = _Service.Mark;
+            Assert.True(AlarmManager.Instance.RaiseDynamicAlarm("AIS.Proximity", 42, "42"));
+            Assert.True(AlarmManager.Instance.RaiseDynamicAlarm("AIS.Proximity", 42, "42"));
+            Assert.Equal("42", Assert.Single(_Service.EventsSince(mark, "AIS.Proximity")).Values);
+
+            new ClearDynamicAlarmCmd("AIS.Proximity", "42").Execute();
+            _Service.WaitFor("AIS.Proximity", State.NotAlarming, mark);
+            Assert.Null(AlarmManager.GetAlarms().GetAlarm("AIS.Proximity42"));
+
+            mark = _Service.Mark;
+            AlarmManager.Instance.RaiseDynamicAlarm("AIS.Proximity", 42, "42");
+            _Service.WaitFor("AIS.Proximity", State.Triggered, mark);
+            new ClearDynamicAlarmCmd("AIS.Proximity", "42").Execute();
+        }
+
+        [Fact]
+        public void ClearingARadarTargetsAlarmsLeavesTheOtherTargets()
+        {
+            AlarmManager.Instance.RaiseDynamicAlarm("Radar.TargetLost", 7, "7");
+            AlarmManager.Instance.RaiseDynamicAlarm("Radar.TargetLost", 8, "8");
+            int mark = _Service.Mark;
+
+            new ClearRadarTargetAlarmsCmd("7").Execute();
+            Assert.Equal("7", _Service.WaitFor("Radar.TargetLost", State.NotAlarming, mark).Values);
+            Assert.Null(AlarmManager.GetAlarms().GetAlarm("Radar.TargetLost7"));
+            Assert.Equal(State.Triggered, AlarmManager.GetAlarms().GetAlarm("Radar.TargetLost8").AlarmState);
+
+            new ClearRadarTargetAlarmsCmd("8").Execute();
+        }
+
+        [Fact]
+        public void SwitchingAnAISAlarmOffClearsItsTargetsAndTheAlarm()
+        {
+            AlarmManager.Instance.RaiseDynamicAlarm("AIS.Proximity", 5, "5");
+            int mark = _Service.Mark;
+
+            EventMediatorFacade.Publish(new AISProximityAlarmOnChangedEventArgs(false));
+            AlarmServiceFixture.Until(() => AlarmServiceFixture.GetUserAlarm("AIS.Proximity").AlarmOn == AttributeSetting.N);
+            _Service.WaitFor("AIS.Proximity", State.NotAlarming, mark);
+            Assert.Null(AlarmManager.GetAlarms().GetAlarm("AIS.Proximity5"));
+
+            EventMediatorFacade.Publish(new AISProximityAlarmOnChangedEventArgs(true));
+            AlarmServiceFixture.Until(() => AlarmServiceFixture.GetUserAlarm("AIS.Proximity").AlarmOn == AttributeSetting.Y);
+        }
+    }
+}
