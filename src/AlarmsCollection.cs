@@ -51,12 +51,12 @@ namespace Torrimex.Obdatra.AlarmManagement
 		/// </summary>
 		public ICollection IDs
 		{
-			get { return new List<string>(_Alarms.Keys); }
+			get { lock (_Alarms) { return new List<string>(_Alarms.Keys); } }
 		}
 
 		public List<IAlarm> Values
 		{
-			get { return new List<IAlarm>(_Alarms.Values); }
+			get { lock (_Alarms) { return new List<IAlarm>(_Alarms.Values); } }
 		}
 
 		public IAlarm GetAlarm(string id)
@@ -73,21 +73,24 @@ namespace Torrimex.Obdatra.AlarmManagement
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
-			return _Alarms.Values.GetEnumerator();
+			return Values.GetEnumerator();
 		}
 
 		public void ShutDown()
 		{
 			if (_Alarms != null)
 			{
-				foreach (var item in _Alarms.Values)
+				lock (_Alarms)
 				{
-					item.ShutDown();
+					foreach (var item in _Alarms.Values)
+					{
+						item.ShutDown();
+					}
+					_Alarms.Clear();
+					// After shutdown the dictionary is null, so any further Add, Remove or GetAlarm
+					// call throws.
+					_Alarms = null;
 				}
-				_Alarms.Clear();
-				// After shutdown the dictionary is null, so any further Add, Remove or GetAlarm
-				// call throws.
-				_Alarms = null;
 			}
 		}
 	}

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+
 using Torrimex.Obdatra.Alarm.Common;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
@@ -46,6 +48,29 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
             Assert.Equal(State.Triggered, AlarmManager.GetAlarms().GetAlarm("Radar.TargetLost8").AlarmState);
 
             new ClearRadarTargetAlarmsCmd("8").Execute();
+        }
+
+        [Fact]
+        public void TheAlarmsCanBeListedWhileTargetsComeAndGo()
+        {
+            AlarmsCollection alarms = (AlarmsCollection)AlarmManager.GetAlarms();
+            Task targets = Task.Run(() =>
+            {
+                for (int target = 100; target < 200; target++)
+                {
+                    AlarmManager.Instance.RaiseDynamicAlarm("Radar.TargetLost", target, target.ToString());
+                }
+                for (int target = 100; target < 200; target++)
+                {
+                    new ClearDynamicAlarmCmd("Radar.TargetLost", target.ToString()).Execute();
+                }
+            });
+            while (!targets.IsCompleted)
+            {
+                Assert.NotNull(alarms.IDs);
+                Assert.NotNull(alarms.Values);
+            }
+            targets.Wait();
         }
 
         [Fact]
