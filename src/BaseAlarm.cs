@@ -392,8 +392,8 @@ namespace Torrimex.Obdatra.AlarmManagement
         }
 
         /// <summary>
-        /// Only the state check is locked; the rest of Trigger runs outside the lock, so two
-        /// callers can both pass the check.
+        /// The whole trigger runs under the lock, so when two callers trigger at once only one
+        /// raises, logs and publishes the alarm.
         /// </summary>
         public void Trigger()
         {
@@ -403,30 +403,30 @@ namespace Torrimex.Obdatra.AlarmManagement
                 {
                     return;
                 }
+                AlarmManager.TraceLogFilter.WriteLine(TraceLevel.Verbose, "BaseAlarm::Trigger->EventID {0} AlarmID {1} MessageID {2}", _AlarmEventID, _AlarmID, _AlarmMessageID);
+
+                // A message ID already set, for example a no-data or direction-specific one, is kept;
+                // otherwise the default is derived from the ID.
+                if (_AlarmMessageID == string.Empty)
+                {
+                    _AlarmMessageID = "_alarmMessage_" + _AlarmID;
+                }
+                _AlarmState = State.Triggered;
+                _AlarmEventID = Guid.NewGuid();
+                // The log string is built before null values are replaced, so a null array logs as an
+                // empty string.
+                _AlarmValuesString = BuildAlarmValuesString();
+                if (_AlarmValues == null)
+                {
+                    _AlarmValues = new string[] { string.Empty };
+                }
+
+                LogAlarm();
+
+                PublishAlarm();
+
+                AlarmManager.TraceLogFilter.WriteLine(TraceLevel.Info, "Raised Alarm EventID {0} AlarmID {1} MessageID {2}", _AlarmEventID, _AlarmID, _AlarmMessageID);
             }
-            AlarmManager.TraceLogFilter.WriteLine(TraceLevel.Verbose, "BaseAlarm::Trigger->EventID {0} AlarmID {1} MessageID {2}", _AlarmEventID, _AlarmID, _AlarmMessageID);
-
-            // A message ID already set, for example a no-data or direction-specific one, is kept;
-            // otherwise the default is derived from the ID.
-            if (_AlarmMessageID == string.Empty)
-            {
-                _AlarmMessageID = "_alarmMessage_" + _AlarmID;
-            }
-            _AlarmState = State.Triggered;
-            _AlarmEventID = Guid.NewGuid();
-            // The log string is built before null values are replaced, so a null array logs as an
-            // empty string.
-            _AlarmValuesString = BuildAlarmValuesString();
-            if (_AlarmValues == null)
-            {
-                _AlarmValues = new string[] { string.Empty };
-            }
-
-            LogAlarm();
-
-            PublishAlarm();
-
-            AlarmManager.TraceLogFilter.WriteLine(TraceLevel.Info, "Raised Alarm EventID {0} AlarmID {1} MessageID {2}", _AlarmEventID, _AlarmID, _AlarmMessageID);
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 using Torrimex.Obdatra.Alarm.Common;
 using Torrimex.Obdatra.ChannelManager;
@@ -37,6 +40,26 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
 
             arrived.SetValue("false");
             new ClearAlarmCmd("Nav.Dest.Arrived").Execute();
+        }
+
+        [Fact]
+        public void TwoCallersRaisingAnAlarmAtOnceRaiseItOnce()
+        {
+            IAlarm anchor = AlarmManager.GetAlarms().GetAlarm("Anchor");
+            int mark = _Service.Mark;
+            for (int i = 0; i < 100; i++)
+            {
+                int ready = 0;
+                Action raise = () =>
+                {
+                    Interlocked.Increment(ref ready);
+                    SpinWait.SpinUntil(() => Volatile.Read(ref ready) == 2);
+                    anchor.Trigger();
+                };
+                Task.WaitAll(Task.Run(raise), Task.Run(raise));
+                anchor.Acknowledge();
+            }
+            Assert.Equal(100, _Service.EventsSince(mark, "Anchor").Count(e => e.State == State.Triggered));
         }
 
         [Fact]
