@@ -573,21 +573,20 @@ namespace Torrimex.Obdatra.AlarmManagement
             if (_Alarms == null)
                 return;
 
-            // Substring matching: any ID containing "Radar", "Target" and targetId is removed. A
-            // targetId of "1" also matches IDs for target "12", and an empty targetId matches
-            // every radar target alarm.
-            Predicate<object> selectTargetRelatedAlarms = delegate(object name) // ID contains "Target" and targetId
+            // A per-target copy is keyed as its dynamic alarm's ID followed by the target number, so
+            // only IDs that are such an ID plus exactly targetId are removed: a targetId of "1"
+            // does not match target "12", and the template alarms never match.
+            Predicate<object> selectTargetRelatedAlarms = delegate(object name) // ID contains "Target" and ends with targetId
                 {
                     string id = name.ToString();
                     return id.Contains("Radar") &&
 						   id.Contains("Target") &&
-						   id.Contains(targetId);
+						   id.EndsWith(targetId) && !AlarmDynamicList.IsDynamic(id) &&
+						   AlarmDynamicList.IsDynamic(id.Substring(0, id.Length - targetId.Length));
                 };
             DoActionPerItems.DoActionCallback clear = delegate(object name)
                 {
                     string id = name.ToString();
-                    // Template alarms whose IDs match are acknowledged and removed too, not only
-                    // per-target copies.
                     _Alarms.GetAlarm(id).DoAcknowledgeAlarm();
                     // Drop this "one-off" version of the row
                     _Alarms.Remove(id);

@@ -39,15 +39,15 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
         public void ClearingARadarTargetsAlarmsLeavesTheOtherTargets()
         {
             AlarmManager.Instance.RaiseDynamicAlarm("Radar.TargetLost", 7, "7");
-            AlarmManager.Instance.RaiseDynamicAlarm("Radar.TargetLost", 8, "8");
+            AlarmManager.Instance.RaiseDynamicAlarm("Radar.TargetLost", 17, "17");
             int mark = _Service.Mark;
 
             new ClearRadarTargetAlarmsCmd("7").Execute();
             Assert.Equal("7", _Service.WaitFor("Radar.TargetLost", State.NotAlarming, mark).Values);
             Assert.Null(AlarmManager.GetAlarms().GetAlarm("Radar.TargetLost7"));
-            Assert.Equal(State.Triggered, AlarmManager.GetAlarms().GetAlarm("Radar.TargetLost8").AlarmState);
+            Assert.Equal(State.Triggered, AlarmManager.GetAlarms().GetAlarm("Radar.TargetLost17").AlarmState);
 
-            new ClearRadarTargetAlarmsCmd("8").Execute();
+            new ClearRadarTargetAlarmsCmd("17").Execute();
         }
 
         [Fact]
