@@ -542,13 +542,15 @@ namespace Torrimex.Obdatra.AlarmManagement
             // if the alarm exist then clear the alarm if it is raised
 
             IAlarm alarm = _Alarms.GetAlarm(dynamicalarmid);
-            // A copy is only acknowledged and removed while Triggered; a copy in any other state
-            // stays in the collection and blocks the next raise for that target, because
-            // RaiseDynamicAlarm returns early when the key exists.
+            // A copy is acknowledged while Triggered and removed in any state, since
+            // RaiseDynamicAlarm returns early while the key exists. An empty Id names the template
+            // itself, which stays so that targets can still be copied from it.
             if (alarm != null && alarm.AlarmState == State.Triggered)
             {
                 _Alarms.GetAlarm(dynamicalarmid).DoAcknowledgeAlarm();
-
+            }
+            if (alarm != null && dynamicalarmid != alarmID)
+            {
                 // Drop this "one-off" version of the row
                 _Alarms.Remove(dynamicalarmid);
             }

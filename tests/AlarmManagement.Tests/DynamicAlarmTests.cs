@@ -29,10 +29,19 @@ namespace Torrimex.Obdatra.AlarmManagement.Tests
             _Service.WaitFor("AIS.Proximity", State.NotAlarming, mark);
             Assert.Null(AlarmManager.GetAlarms().GetAlarm("AIS.Proximity42"));
 
+            // A copy cleared by its own key is still dropped when its target clears, and a clear
+            // of the template keeps the template.
             mark = _Service.Mark;
             AlarmManager.Instance.RaiseDynamicAlarm("AIS.Proximity", 42, "42");
             _Service.WaitFor("AIS.Proximity", State.Triggered, mark);
+            new ClearAlarmCmd("AIS.Proximity42").Execute();
             new ClearDynamicAlarmCmd("AIS.Proximity", "42").Execute();
+            Assert.Null(AlarmManager.GetAlarms().GetAlarm("AIS.Proximity42"));
+
+            new RaiseAlarmCmd("AIS.Proximity", new string[0]).Execute();
+            new ClearAlarmCmd("AIS.Proximity").Execute();
+            Assert.True(AlarmManager.Instance.RaiseDynamicAlarm("AIS.Proximity", 43, "43"));
+            new ClearDynamicAlarmCmd("AIS.Proximity", "43").Execute();
         }
 
         [Fact]
