@@ -362,7 +362,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 				value2Check = AdjustValue(value2Check);
 
 			} else {
-				value2Check = _CurrentValue;
+				value2Check = currentValue;
 			}
 
             AlarmCondition value = AlarmCondition.Neutral;
