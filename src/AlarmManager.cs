@@ -22,6 +22,7 @@ using Torrimex.Obdatra.EventMediatorInterface;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 
 using Torrimex.Toolkit.Collections;
+using Torrimex.Toolkit.ExceptionManagement;
 
 using System.Timers;
 
@@ -179,8 +180,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                 {
                     DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "Radar.GuardZone2" }, updates));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    ExceptionManager.Publish(e);
                 }
             }
 
@@ -195,8 +197,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                 {
                     DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "Radar.GuardZone1" }, updates));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    ExceptionManager.Publish(e);
                 }
             }
 
@@ -226,8 +229,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                 {
                     DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "AIS.LostAISObject" }, updates));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    ExceptionManager.Publish(e);
                 }
             }
 
@@ -242,8 +246,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                 {
                     DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "AIS.Proximity" }, updates));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    ExceptionManager.Publish(e);
                 }
             }
 
@@ -258,8 +263,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                 {
                     DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "AIS.DangerousAISObject" }, updates));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    ExceptionManager.Publish(e);
                 }
             }
 
@@ -805,8 +811,9 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { alarmName }, updates));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ExceptionManager.Publish(e);
             }
         }
 
@@ -829,8 +836,9 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { alarmName }, updates));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ExceptionManager.Publish(e);
             }
         }
 
@@ -850,8 +858,9 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { alarmName }, updates));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ExceptionManager.Publish(e);
             }
         }
 
@@ -871,8 +880,9 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { alarmName }, updates));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ExceptionManager.Publish(e);
             }
         }
 
