@@ -383,16 +383,12 @@ namespace Torrimex.Obdatra.AlarmManagement
             if (alarmStringValues.Length == 0)
                 alarmStringValues = new string[] { string.Empty };
 
-            // This is the same array as alarmStringValues, not a copy, so writing element 0
-            // changes the caller's values too. The empty-array substitution above guarantees
-            // element 0 exists.
-            string[] alarmStringValues_aux = alarmStringValues;
             // For the leg-switch alarm the first message value is replaced with the live name of
-            // the next waypoint, but only while that channel is available.
+            // the next waypoint, but only while that channel is available. This writes into the
+            // caller's array; the empty-array substitution above guarantees element 0 exists.
             if (alarmID == "Vessel.SwitchingToNextLeg" && _CM.GetUserChannelByID("Nav.Waypoint.Next.Name").IsAvailable)
             {
-                string nextwaypointid = _CM.GetUserChannelByID("Nav.Waypoint.Next.Name").CurrentValue.ToString();
-                alarmStringValues_aux[0] = nextwaypointid;
+                alarmStringValues[0] = _CM.GetUserChannelByID("Nav.Waypoint.Next.Name").CurrentValue.ToString();
             }
 
             // This check comes after the waypoint lookup, so the channel is read even when the
@@ -414,8 +410,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             }
             else
             {
-                string txt = string.Format("Raise Alarm could not find Alarm {0}", alarmID);
-                TraceLogFilter.Default.WriteLine(TraceLevel.Error, txt);
+                TraceLogFilter.Default.WriteLine(TraceLevel.Error, "Raise Alarm could not find Alarm {0}", alarmID);
             }
         }
 
@@ -443,7 +438,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 
                 if (alarm == null)
                 {
-                    TraceLogFilter.Default.WriteLine(TraceLevel.Error, String.Format("Can not find Dynamic Alarm {0}", alarmID));
+                    TraceLogFilter.Default.WriteLine(TraceLevel.Error, "Can not find Dynamic Alarm {0}", alarmID);
                     return false;
                 }
 
@@ -512,7 +507,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                             useralarm.AlarmIfNoDataTimeToWaitBeforeMonitoring,
                             useralarm.AlarmAcknowledgedStandDownPeriod,
                             AttributeSetting.N,
-                            ((UserAlarm)useralarm).RaiseOnlyOnClearedCondition);
+                            useralarm.RaiseOnlyOnClearedCondition);
 
                     _Alarms.Add(usrAlarm, Id.ToString());
                     // now try get again the created alarm else return false
@@ -525,7 +520,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                         return false;
                 }
 
-                TraceLogFilter.Default.WriteLine(TraceLevel.Error, String.Format("Can not raise Dynamic Alarm {0}", alarmID));
+                TraceLogFilter.Default.WriteLine(TraceLevel.Error, "Can not raise Dynamic Alarm {0}", alarmID);
                 return false;
             }
             else // already alarm raised! return true
@@ -621,8 +616,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             }
             else
             {
-                string txt = string.Format("Clear Alarm could not find Alarm {0}", alarmID);
-                TraceLogFilter.Default.WriteLine(TraceLevel.Error, txt);
+                TraceLogFilter.Default.WriteLine(TraceLevel.Error, "Clear Alarm could not find Alarm {0}", alarmID);
             }
         }
         /// <summary>
