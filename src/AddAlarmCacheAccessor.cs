@@ -35,7 +35,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 		public override object AccessCache(DataSet dataSet)
 		{
 			// Get the rows of the log
-			System.Data.DataRowCollection rows = dataSet.Tables[0].Rows;
+			DataRowCollection rows = dataSet.Tables[0].Rows;
 
 			// If max reached then remove oldest rows
 			if(rows.Count >= _MaxRows)

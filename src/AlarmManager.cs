@@ -55,7 +55,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         static bool _CheckGPSChannel = AppSettingsHelper.FixQualitySource == FixQualitySource.GPS;
 
         //used to check alarms after a delay
-        System.Timers.Timer _DelayTimer;
+        Timer _DelayTimer;
 
         public static AlarmManager Instance
         {
@@ -77,7 +77,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                 throw new ApplicationException("AlarmManager should only run on the master machine");
 
             // check whether any alarms are delayed once per second
-            _DelayTimer = new System.Timers.Timer(1000);
+            _DelayTimer = new Timer(1000);
             _DelayTimer.Elapsed += new ElapsedEventHandler(_DelayTimer_Elapsed);
         }
 
@@ -315,9 +315,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                                                       GetSetting(row.ClearsAfterTimeout),
                                                       row.TimeoutInSeconds,
                                                       GetSetting(row.ClearsWhenConditionClears),
-                                                      (AlarmLevel)System.Enum.Parse(typeof(AlarmLevel), row.AlarmLevel),
+                                                      (AlarmLevel)Enum.Parse(typeof(AlarmLevel), row.AlarmLevel),
                                                       alarmChannel,
-                                                      (Audible)System.Enum.Parse(typeof(Audible), row.AudibleSetting),
+                                                      (Audible)Enum.Parse(typeof(Audible), row.AudibleSetting),
                                                       GetSetting(row.AlarmOn),
                                                       GetSetting(row.UpperSettable),
                                                       row.InvariantUpperLimit,
@@ -340,9 +340,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                                                         GetSetting(row.ClearsAfterTimeout),
                                                         row.TimeoutInSeconds,
                                                         GetSetting(row.ClearsWhenConditionClears),
-                                                        (AlarmLevel)System.Enum.Parse(typeof(AlarmLevel), row.AlarmLevel),
+                                                        (AlarmLevel)Enum.Parse(typeof(AlarmLevel), row.AlarmLevel),
                                                         alarmChannel,
-                                                        (Audible)System.Enum.Parse(typeof(Audible), row.AudibleSetting),
+                                                        (Audible)Enum.Parse(typeof(Audible), row.AudibleSetting),
                                                         GetSetting(row.AlarmIfNoData),
                                                         row.AlarmIfNoDataTimeToWaitBeforeMonitoring,
                                                         row.AlarmAcknowledgedStandDownPeriod,
@@ -738,7 +738,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         /// </summary>
         private static AttributeSetting GetSetting(string setting)
         {
-            return (AttributeSetting)System.Enum.Parse(typeof(AttributeSetting), setting);
+            return (AttributeSetting)Enum.Parse(typeof(AttributeSetting), setting);
         }
 
         private void ClearAISAlarmInCategory(string cat)
@@ -917,9 +917,9 @@ namespace Torrimex.Obdatra.AlarmManagement
                         {
                             UpdateAlarmIfNoData(alarmID, GetSetting(row.AlarmIfNoData));
                         }
-                        if ((Audible)System.Enum.Parse(typeof(Audible), row.AudibleSetting) != alarm.AudibleSetting)
+                        if ((Audible)Enum.Parse(typeof(Audible), row.AudibleSetting) != alarm.AudibleSetting)
                         {
-                            UpdateAlarmAudibleSetting(alarmID, (Audible)System.Enum.Parse(typeof(Audible), row.AudibleSetting));
+                            UpdateAlarmAudibleSetting(alarmID, (Audible)Enum.Parse(typeof(Audible), row.AudibleSetting));
                         }
                         if (row.InvariantLowerLimit != alarm.InvariantLowerLimit)
                         {

@@ -9,7 +9,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 	/// Alarms are keyed by ID, or by ID plus a subkey for per-target alarms. Adding a duplicate key
 	/// throws.
 	/// </summary>
-	internal class AlarmsCollection : Torrimex.Obdatra.AlarmManagement.IAlarms, IEnumerable
+	internal class AlarmsCollection : IAlarms, IEnumerable
 	{
 		private Dictionary<string, IAlarm> _Alarms = new Dictionary<string, IAlarm>();
 		

@@ -36,7 +36,7 @@ namespace Torrimex.Obdatra.AlarmManagement
         protected readonly string _AlarmName = string.Empty;
         protected AttributeSetting _UserSettable = AttributeSetting.N;
 
-        private System.Threading.Timer _Timer;
+        private Timer _Timer;
         private AlarmLogger _AlarmLogger;
         private IInternalAlarmState _TriggeredNoData;
         private IInternalAlarmState _AcknowledgedNoData;

@@ -14,7 +14,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 	/// Represents a generic Alarm Command
 	/// </summary>
     [Serializable]
-    public abstract class BaseAlarmCmd : Torrimex.Obdatra.CommandQueue.ICommand
+    public abstract class BaseAlarmCmd : ICommand
 	{
         /// <summary>
         /// Derived commands identify their target alarm only by this ID.
@@ -46,7 +46,7 @@ namespace Torrimex.Obdatra.AlarmManagement
     /// environment
     /// </summary>
     [Serializable]
-    public class RaiseAlarmCmd : Torrimex.Obdatra.CommandQueue.ICommand
+    public class RaiseAlarmCmd : ICommand
     {
         private string[] _AlarmValues;
         private string _AlarmID = string.Empty;

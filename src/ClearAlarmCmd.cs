@@ -5,7 +5,7 @@ using Torrimex.Obdatra.Alarm.Common;
 namespace Torrimex.Obdatra.AlarmManagement
 {
 	[System.Serializable]
-	public class ClearAlarmCmd : Torrimex.Obdatra.CommandQueue.ICommand
+	public class ClearAlarmCmd : ICommand
 	{
         string _AlarmID = string.Empty;
 

@@ -4,7 +4,7 @@ using Torrimex.Obdatra.Common;
 namespace Torrimex.Obdatra.AlarmManagement
 {
 	[System.Serializable]
-	public class ClearDynamicAlarmCmd : Torrimex.Obdatra.CommandQueue.ICommand
+	public class ClearDynamicAlarmCmd : ICommand
 	{
 		string _AlarmID = string.Empty;
 

@@ -10,7 +10,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 	/// Clears target-based radar alarms.
 	/// </summary>
 	[Serializable]
-	public class ClearRadarTargetAlarmsCmd : Torrimex.Obdatra.CommandQueue.ICommand
+	public class ClearRadarTargetAlarmsCmd : ICommand
 	{
 		string _AlarmID;
 		public ClearRadarTargetAlarmsCmd(string alarmID)

@@ -16,14 +16,14 @@ namespace Torrimex.Obdatra.AlarmManagement
     /// Alarm raised when a channel value crosses user-set upper and/or lower limits; either limit
     /// applies only when its Settable flag is Y.
     /// </summary>
-    internal class UserAlarm : BaseAlarm, Torrimex.Obdatra.AlarmManagement.IUserAlarm
+    internal class UserAlarm : BaseAlarm, IUserAlarm
     {
     	const string LOW = "_Low";
     	const string HIGH = "_High";
     	
         #region Member Variables
 
-		Torrimex.Obdatra.ChannelManager.ChannelManager				_ChannelManager = Torrimex.Obdatra.ChannelManager.ChannelManager.Instance;
+		ChannelManager.ChannelManager				_ChannelManager = ChannelManager.ChannelManager.Instance;
 
 		NauticalFormatProvider		_Fmt = NauticalFormatProvider.Instance;
 
