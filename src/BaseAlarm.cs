@@ -339,7 +339,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             // current state.
             if (_AlarmID == "Anchor")
             {
-                _AlarmMessageID = "_alarmMessage_" + _AlarmID;
+                _AlarmMessageID = AlarmManager.ALARM_MESSAGE + _AlarmID;
             }
             else
             {
@@ -409,7 +409,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                 // otherwise the default is derived from the ID.
                 if (_AlarmMessageID == string.Empty)
                 {
-                    _AlarmMessageID = "_alarmMessage_" + _AlarmID;
+                    _AlarmMessageID = AlarmManager.ALARM_MESSAGE + _AlarmID;
                 }
                 _AlarmState = State.Triggered;
                 _AlarmEventID = Guid.NewGuid();

@@ -251,8 +251,8 @@ namespace Torrimex.Obdatra.AlarmManagement
         public void SetNoDataConditions()
         {
             AlarmManager.TraceLogFilter.WriteLine(TraceLevel.Verbose, "UserAlarm::SetNoDataConditions");
-            _AlarmMessageID = "_alarmMessage_Alarm_NoData";
-            _AlarmValues = new[]{LT.Get("_alarmName_" + _AlarmID) + ' ' + LT.Get("Alarm")};
+            _AlarmMessageID = AlarmManager.ALARM_NODATA;
+            _AlarmValues = new[]{LT.Get(AlarmManager.ALARM_NAME + _AlarmID) + ' ' + LT.Get("Alarm")};
         }
 
         private double AdjustValue(double v)
@@ -289,7 +289,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 			if (_UpperSettable != AttributeSetting.Y && _LowerSettable != AttributeSetting.Y)
 			{
 				// Condition is that the alarm is, given valid parameters
-			    _AlarmMessageID = "_alarmMessage_" + _AlarmID;
+			    _AlarmMessageID = AlarmManager.ALARM_MESSAGE + _AlarmID;
 
                 if (AlarmID == "Nav.Dest.Arrived")
 			    {
@@ -494,11 +494,11 @@ namespace Torrimex.Obdatra.AlarmManagement
 
             if (_UpperAndLowerMessages == AttributeSetting.N)
             {
-                _AlarmMessageID = "_alarmMessage_" + _AlarmID;
+                _AlarmMessageID = AlarmManager.ALARM_MESSAGE + _AlarmID;
             }
             else
             {
-                _AlarmMessageID = "_alarmMessage_" + _AlarmID + (upper?HIGH:LOW);
+                _AlarmMessageID = AlarmManager.ALARM_MESSAGE + _AlarmID + (upper?HIGH:LOW);
             }
         }
 
