@@ -414,7 +414,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             }
         }
 
-        public bool RaiseDynamicAlarm(string alarmID, int Id, params string[] alarmStringValues)
+        public bool RaiseDynamicAlarm(string alarmID, int targetId, params string[] alarmStringValues)
         {
             if (_Alarms == null)
                 return false;
@@ -425,10 +425,10 @@ namespace Torrimex.Obdatra.AlarmManagement
             if (alarmStringValues.Length == 0)
                 alarmStringValues = new string[] { string.Empty };
 
-            // Per-target key: for alarmID "AIS.Proximity" and Id 42 the copy is stored as
-            // "AIS.Proximity42". Because the number is appended directly, Id 4 and Id 42 of
-            // different base IDs must not produce the same string.
-            string dynamicalarmid = alarmID + Id.ToString();
+            // Per-target key: for alarmID "AIS.Proximity" and targetId 42 the copy is stored as
+            // "AIS.Proximity42". Because the number is appended directly, targetId 4 and
+            // targetId 42 of different base IDs must not produce the same string.
+            string dynamicalarmid = alarmID + targetId.ToString();
             // If a copy for this target already exists the call returns true without raising it
             // again, so repeated reports for one target do not re-raise an alarm that is already
             // present.
@@ -464,10 +464,10 @@ namespace Torrimex.Obdatra.AlarmManagement
                             systemalarm.AlarmAcknowledgedStandDownPeriod,
                             systemalarm.RadarClientActionRequired);
 
-                    // The copy is registered under the extra key Id, so it is looked up below as
-                    // alarmID + Id; the template alarm stays in the collection untouched and can
-                    // be copied again for other targets.
-                    _Alarms.Add(sysAlarm, Id.ToString());
+                    // The copy is registered under the extra key targetId, so it is looked up below
+                    // as alarmID + targetId; the template alarm stays in the collection untouched
+                    // and can be copied again for other targets.
+                    _Alarms.Add(sysAlarm, targetId.ToString());
                     // now try get again the created alarm else return false
                     if (_Alarms.GetAlarm(dynamicalarmid) != null)
                     {
@@ -509,7 +509,7 @@ namespace Torrimex.Obdatra.AlarmManagement
                             AttributeSetting.N,
                             useralarm.RaiseOnlyOnClearedCondition);
 
-                    _Alarms.Add(usrAlarm, Id.ToString());
+                    _Alarms.Add(usrAlarm, targetId.ToString());
                     // now try get again the created alarm else return false
                     if (_Alarms.GetAlarm(dynamicalarmid) != null)
                     {
@@ -529,7 +529,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             }
         }
 
-        public void ClearDynamicAlarm(string alarmID, string Id)
+        public void ClearDynamicAlarm(string alarmID, string targetId)
         {
             if (_Alarms == null)
                 return;
@@ -537,15 +537,15 @@ namespace Torrimex.Obdatra.AlarmManagement
             if (!AlarmDynamicList.IsDynamic(alarmID))
                 return;
 
-            // Unlike RaiseDynamicAlarm, Id arrives here already as a string, so it must be
-            // formatted exactly as Id.ToString() was there, or the copy is not found.
-            string dynamicalarmid = alarmID + Id;
+            // Unlike RaiseDynamicAlarm, targetId arrives here already as a string, so it must be
+            // formatted exactly as targetId.ToString() was there, or the copy is not found.
+            string dynamicalarmid = alarmID + targetId;
             // if the alarm exist then clear the alarm if it is raised
 
             IAlarm alarm = _Alarms.GetAlarm(dynamicalarmid);
             // A copy is acknowledged while Triggered and removed in any state, since
-            // RaiseDynamicAlarm returns early while the key exists. An empty Id names the template
-            // itself, which stays so that targets can still be copied from it.
+            // RaiseDynamicAlarm returns early while the key exists. An empty targetId names the
+            // template itself, which stays so that targets can still be copied from it.
             if (alarm != null && alarm.AlarmState == State.Triggered)
             {
                 _Alarms.GetAlarm(dynamicalarmid).DoAcknowledgeAlarm();
@@ -812,16 +812,16 @@ namespace Torrimex.Obdatra.AlarmManagement
         }
 
         [EventHandler(typeof(AISLostShipAlarmOnChangedEventArgs))]
-        private void OnAISLostShipAlarmChanged(bool _value)
+        private void OnAISLostShipAlarmChanged(bool alarmOn)
         {
             // When switched off, existing per-target copies are cleared first, then the template
             // row is turned off in the cache. The cache update raises CachedDataSetUpdated, which
             // feeds the new AlarmOn back into the in-memory alarm.
-            if (!_value)
+            if (!alarmOn)
                 ClearAISAlarmInCategory("AIS.LostAISObject");
 
             IDictionary updates = new ListDictionary();
-            string newState = _value ? "Y" : "N";
+            string newState = alarmOn ? "Y" : "N";
             updates.Add("AlarmOn", newState);
 
             string alarmName = "AIS.LostAISObject";
@@ -837,13 +837,13 @@ namespace Torrimex.Obdatra.AlarmManagement
         }
 
         [EventHandler(typeof(AISDangerousShipAlarmChangedEventArgs))]
-        private void OnAISDangerousShipAlarmChanged(bool _value)
+        private void OnAISDangerousShipAlarmChanged(bool alarmOn)
         {
-            if (!_value)
+            if (!alarmOn)
                 ClearAISAlarmInCategory("AIS.DangerousAISObject");
 
             IDictionary updates = new ListDictionary();
-            string newState = _value ? "Y" : "N";
+            string newState = alarmOn ? "Y" : "N";
             updates.Add("AlarmOn", newState);
 
             string alarmName = "AIS.DangerousAISObject";
@@ -859,13 +859,13 @@ namespace Torrimex.Obdatra.AlarmManagement
         }
 
         [EventHandler(typeof(AISProximityAlarmOnChangedEventArgs))]
-        private void OnAISProximityAlarmOnChanged(bool _value)
+        private void OnAISProximityAlarmOnChanged(bool alarmOn)
         {
-            if (!_value)
+            if (!alarmOn)
                 ClearAISAlarmInCategory("AIS.Proximity");
 
             IDictionary updates = new ListDictionary();
-            string newState = _value ? "Y" : "N";
+            string newState = alarmOn ? "Y" : "N";
             updates.Add("AlarmOn", newState);
 
             string alarmName = "AIS.Proximity";
