@@ -548,7 +548,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             // template itself, which stays so that targets can still be copied from it.
             if (alarm != null && alarm.AlarmState == State.Triggered)
             {
-                _Alarms.GetAlarm(dynamicalarmid).DoAcknowledgeAlarm();
+                alarm.DoAcknowledgeAlarm();
             }
             if (alarm != null && dynamicalarmid != alarmID)
             {
@@ -611,7 +611,7 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 if (alarm.AlarmState == State.Triggered)
                 {
-                    _Alarms.GetAlarm(alarmID).DoAcknowledgeAlarm();
+                    alarm.DoAcknowledgeAlarm();
                 }
             }
             else
