@@ -388,7 +388,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 		    {
                 // The flags read here hold state from before this call; the new flags are only
                 // stored after this check.
-                if ((currentTooSmall && (newTooLarge != false)))
+                if (currentTooSmall && newTooLarge)
 		        {
 		            value = AlarmCondition.PositiveUp;
                 }
@@ -428,8 +428,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 			}
 			// Test to see if the alarm is transitioning
 			if (currOutOfRange) {
-				// newOutOfRange is always true at this point.
-				if (newOutOfRange && Delay == 0) {
+				if (Delay == 0) {
 					// No change - ignore
 					return AlarmCondition.Neutral;
 				}
