@@ -14,11 +14,6 @@ namespace Torrimex.Obdatra.AlarmManagement
 			_AlarmID = alarmID;
 		}
 
-		private bool IsDynamic()
-		{
-			return true;
-		}
-
 		#region ICommand Members
 
 		public object Execute()
@@ -26,7 +21,7 @@ namespace Torrimex.Obdatra.AlarmManagement
 			if (AppSettingsHelper.AlarmManagerOn)
 			{
 				// Alarms on the dynamic list are cleared as dynamic alarms with an empty target
-				// id, presumably for all targets.
+				// id, which names the template alarm itself; its per-target copies stay.
 				if (AlarmDynamicList.IsDynamic(_AlarmID))
 				{
 					AlarmManager.Instance.ClearDynamicAlarm(_AlarmID, string.Empty);

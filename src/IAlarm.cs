@@ -4,7 +4,7 @@ using Torrimex.Obdatra.EventMediatorPublishableEvents;
 namespace Torrimex.Obdatra.AlarmManagement
 {
 	/// <summary>
-	/// AlarmAlarmMeetsConditionToBeTriggered returns one of these values. Negative is -1 and
+	/// AlarmMeetsConditionToBeTriggered returns one of these values. Negative is -1 and
 	/// Neutral is 0, so the numeric values are not array indexes.
 	/// </summary>
 	internal enum AlarmCondition
