@@ -12,10 +12,12 @@ namespace Torrimex.Obdatra.AlarmManagement
 	[Serializable]
 	public class ClearRadarTargetAlarmsCmd : ICommand
 	{
+		// This holds the radar target's ID; the field keeps its name for the command's
+		// serialized form.
 		string _AlarmID;
-		public ClearRadarTargetAlarmsCmd(string alarmID)
+		public ClearRadarTargetAlarmsCmd(string targetId)
 		{
-			_AlarmID = alarmID;
+			_AlarmID = targetId;
 		}
 
 		#region ICommand Members
