@@ -221,8 +221,8 @@ namespace Torrimex.Obdatra.AlarmManagement
             {
                 IInternalAlarmState prevStateObj = _CurrentAlarmState;
                 _CurrentAlarmState = value;
-                // Entering Triggered marks the condition as not yet cleared; DoClearCondition is
-                // the only place that sets it back.
+                // Entering Triggered marks the condition as not yet cleared; DoClearCondition and
+                // switching a user alarm on or off set it back.
                 if (_CurrentAlarmState == _Triggered)
                 {
                     _ClearedCondition = false;

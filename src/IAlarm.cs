@@ -134,8 +134,8 @@ namespace Torrimex.Obdatra.AlarmManagement
 			UpperSettable {get;}
 
 		/// <summary>
-		/// The name suggests the limits are held in an invariant form. ConvertUpperAndLowerLimits
-		/// converts them.
+		/// The limits are held in the invariant unit (m, m/s, degrees). ConvertUpperAndLowerLimits
+		/// converts them to the display unit.
 		/// </summary>
 		double
 			InvariantUpperLimit {get;set;}
