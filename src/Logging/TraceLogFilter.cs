@@ -9,6 +9,8 @@ namespace Torrimex.Obdatra.Logging
     /// </summary>
     public class TraceLogFilter
     {
+        private static readonly TraceLevel _Threshold = (TraceLevel)Enum.Parse(typeof(TraceLevel), ConfigurationManager.AppSettings["TraceLevel"]);
+
         private static readonly TraceLogFilter _Default = new TraceLogFilter("Default");
 
         private readonly string _Category;
@@ -25,8 +27,7 @@ namespace Torrimex.Obdatra.Logging
 
         public void WriteLine(TraceLevel level, string format, params object[] args)
         {
-            TraceLevel threshold = (TraceLevel)Enum.Parse(typeof(TraceLevel), ConfigurationManager.AppSettings["TraceLevel"]);
-            if (level <= threshold)
+            if (level <= _Threshold)
             {
                 Trace.WriteLine(string.Format(format, args), _Category + " " + level);
             }
